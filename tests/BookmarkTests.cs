@@ -33,4 +33,20 @@ public class BookmarkTests {
     File.WriteAllText(file, "<settings/>");
     Assert.Throws<InvalidDataException>(() => new BookmarkStore(file).List("book.fb2"));
   }
+
+  [Fact]
+  public void ListIsFilteredByBookOrBookmarkTitleAndGroupedByBook() {
+    var marks = new[] {
+      new FolioBookmark { BookPath = "books/Atlas.djvu", Title = "Maps" },
+      new FolioBookmark { BookPath = "books/Atlas.djvu", Title = "Rivers" },
+      new FolioBookmark { BookPath = "books/Novel.fb2", Title = "Atlas mountains" },
+      new FolioBookmark { BookPath = "books/Novel.fb2", Title = "Ending" } };
+    var shown = BookmarkFilter.Apply(marks, " atlas ");
+    Assert.Equal(new[] { "Maps", "Rivers", "Atlas mountains" }, shown.Select(m => m.Title));
+    Assert.Same(shown[0].Group, shown[1].Group);
+    Assert.NotSame(shown[0].Group, shown[2].Group);
+    Assert.True(shown[0].Group.IsExpanded);
+    Assert.Equal("Atlas", shown[0].Group.Title);
+    Assert.Equal(4, BookmarkFilter.Apply(marks, "").Count);
+  }
 }
