@@ -151,16 +151,20 @@ public sealed class Fb2Viewer : FlowDocumentReader {
     return found;
   }
 
-  /// <summary>Where block i starts, measured from the first block; NaN before layout.</summary>
-  double Top(int i) {
-    Rect r = Blocks[i].ContentStart.GetCharacterRect(LogicalDirection.Forward), first = Blocks[0].ContentStart.GetCharacterRect(LogicalDirection.Forward);
+  Rect Start(int i) { return Blocks[i].ContentStart.GetCharacterRect(LogicalDirection.Forward); }
+
+  /// <summary>Where block i starts, measured from the first block's start; NaN before layout.</summary>
+  double Top(int i, Rect first) {
+    var r = Start(i);
     return r.IsEmpty || first.IsEmpty ? double.NaN : r.Top - first.Top;
   }
 
   /// <summary>The index of the first block in view, or -1.</summary>
   public int FirstVisible() {
     var scroller = Scroller();
-    for (int i = 0; scroller != null && i < Blocks.Count; i++) if (Top(i) + 1 >= scroller.VerticalOffset) return i;
+    if (scroller == null || Blocks.Count == 0) return -1;
+    var first = Start(0);
+    for (int i = 0; i < Blocks.Count; i++) if (Top(i, first) + 1 >= scroller.VerticalOffset) return i;
     return -1;
   }
 
@@ -171,7 +175,7 @@ public sealed class Fb2Viewer : FlowDocumentReader {
   public void GoTo(int paragraph, double ratio) {
     var scroller = Scroller();
     if (scroller == null) return;
-    var top = paragraph >= 0 && paragraph < Blocks.Count ? Top(paragraph) : double.NaN;
+    var top = paragraph >= 0 && paragraph < Blocks.Count ? Top(paragraph, Start(0)) : double.NaN;
     scroller.ScrollToVerticalOffset(double.IsNaN(top) ? ratio * scroller.ScrollableHeight : top);
   }
 }
