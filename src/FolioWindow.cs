@@ -120,7 +120,7 @@ public sealed partial class FolioWindow : Window {
   void Keys(object sender, KeyEventArgs e) {
     var control = Keyboard.Modifiers == ModifierKeys.Control;
     if (control && e.Key == Key.O) OpenDialog();
-    else if (control && e.Key == Key.F) Find();
+    else if (control && e.Key == Key.F) { Find(); if (web != null) return; }
     else if (control && e.Key == Key.D) AddBookmark();
     else if (control && e.Key == Key.B) ShowBookmarks();
     else if (e.Key == Key.F11) {
@@ -180,7 +180,8 @@ public sealed partial class FolioWindow : Window {
       Status(ex is OperationCanceledException ? T("idle") : ex is WebView2RuntimeNotFoundException ? Format("runtimeNeeded", RuntimeLink) : T("openError") + ": " + ex.Message);
       return false;
     } finally {
-      if (loading == run) { loading = null; cancel.Visibility = Visibility.Collapsed; }
+      if (loading == run) loading = null;
+      if (loading == null) cancel.Visibility = Visibility.Collapsed;
     }
   }
 
