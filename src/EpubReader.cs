@@ -108,7 +108,7 @@ public static class EpubReader
             if (Images.Any(x => (string)x.Attribute("id") == id)) return id;
             string ext = Path.GetExtension(key).ToLowerInvariant();
             if (!new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".tif", ".tiff" }.Contains(ext)) return null;
-            Images.Add(new XElement(F + "binary", new XAttribute("id", id), new XAttribute("content-type", ext == ".png" ? "image/png" : "image/jpeg"), Convert.ToBase64String(Bytes(key))));
+            Images.Add(new XElement(F + "binary", new XAttribute("id", id), new XAttribute("content-type", ext == ".png" ? "image/png" : ext == ".gif" ? "image/gif" : ext == ".bmp" ? "image/bmp" : ext.StartsWith(".tif") ? "image/tiff" : "image/jpeg"), Convert.ToBase64String(Bytes(key))));
             return id;
         }
     }
@@ -294,8 +294,10 @@ public static class EpubReader
                     heading = p.Labels.Where(x => x.Key.StartsWith(file + "#", StringComparison.Ordinal)).Select(x => x.Value).FirstOrDefault() ?? orig.Descendants().Where(x => new[] { "h1", "h2", "h3" }.Contains(x.Name.LocalName)).Select(x => x.Value).FirstOrDefault() ?? title;
                 XElement section = new XElement(F + "section", new XAttribute("id", p.Id(file)), new XElement(F + "title", new XElement(F + "p", heading)));
                 // Links to the chapter body's own id are aliased to the section id, so they land
-                // at the chapter start.
-                if (Attr(orig, "id") != "") p.Ids[file + "#" + Attr(orig, "id")] = p.Id(file);
+                // at the chapter start. An id already handed to an earlier link goes on the title.
+                string bodyKey = file + "#" + Attr(orig, "id"), bodyId;
+                if (Attr(orig, "id") != "" && p.Ids.TryGetValue(bodyKey, out bodyId)) section.Element(F + "title").Element(F + "p").SetAttributeValue("id", bodyId);
+                else if (Attr(orig, "id") != "") p.Ids[bodyKey] = p.Id(file);
                 section.Add(Blocks(p, orig, file, 0));
                 body.Add(section);
             }

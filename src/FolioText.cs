@@ -646,8 +646,10 @@ public static class FolioText
             // File.Replace swaps the finished file over the existing one in a single step, so a
             // reader never sees a half-written document. The null argument means no backup copy of
             // the old file is kept. File.Replace fails when the target does not exist, so a first
-            // save moves the temporary file into place instead.
-            if (File.Exists(path)) File.Replace(temp, path, null); else File.Move(temp, path);
+            // save moves the temporary file into place instead. If either fails, the temporary
+            // file is removed so none are left in the settings folder.
+            try { if (File.Exists(path)) File.Replace(temp, path, null); else File.Move(temp, path); }
+            catch { File.Delete(temp); throw; }
         }
         catch { }
     }

@@ -113,8 +113,8 @@ public static class OfficeReader {
     // Descendants also picks up runs nested in hyperlinks or other wrappers inside the paragraph.
     foreach (var run in node.Descendants(W + "r")) {
       var rpr = run.Element(W + "rPr");
-      // An rPr/u element turns underline on whatever its val is.
-      bool bold = On(rpr, W + "b"), italic = On(rpr, W + "i"), underline = Child(rpr, W + "u") != null;
+      // An rPr/u element turns underline on unless its val is "none".
+      bool bold = On(rpr, W + "b"), italic = On(rpr, W + "i"), underline = Child(rpr, W + "u") != null && (string)Attr(Child(rpr, W + "u"), W + "val") != "none";
       output.Append("<span style='" + (bold ? "font-weight:bold;" : "") + (italic ? "font-style:italic;" : "") + (underline ? "text-decoration:underline;" : "") + "'>");
       foreach (var child in run.Elements()) {
         if (child.Name == W + "t") output.Append(H(child.Value));
@@ -158,9 +158,9 @@ public static class OfficeReader {
     var wb = Xml(zip, "xl/workbook.xml") ?? throw new InvalidDataException("Invalid XLSX workbook.");
     var rel = Relations(zip, "xl/_rels/workbook.xml.rels", "xl/workbook.xml");
     var shared = Xml(zip, "xl/sharedStrings.xml");
-    // Rich-text strings join all their runs. Array order must match the indexes used by cells of
-    // type "s".
-    var strings = shared == null ? new string[0] : shared.Root.Elements(S + "si").Select(e => string.Concat(e.Descendants(S + "t").Select(t => t.Value))).ToArray();
+    // Rich-text strings join all their runs, leaving out phonetic readings (rPh). Array order must
+    // match the indexes used by cells of type "s".
+    var strings = shared == null ? new string[0] : shared.Root.Elements(S + "si").Select(e => string.Concat(e.Descendants(S + "t").Where(t => t.Parent.Name != S + "rPh").Select(t => t.Value))).ToArray();
     var styles = Xml(zip, "xl/styles.xml");
     // Index is the cell's s attribute; value is its numFmtId, with 0 when absent.
     var builtIn = styles == null || styles.Root.Element(S + "cellXfs") == null ? new int[0] : styles.Root.Element(S + "cellXfs").Elements(S + "xf").Select(e => (int?)e.Attribute("numFmtId") ?? 0).ToArray();
@@ -192,7 +192,7 @@ public static class OfficeReader {
           for (; pos < col; pos++) tables.Append("<td></td>");
           var type = (string)cell.Attribute("t"); var value = (string)cell.Element(S + "v") ?? "";
           if (type == "s") value = int.TryParse(value, out var si) && si >= 0 && si < strings.Length ? strings[si] : "";
-          else if (type == "inlineStr") value = string.Concat(cell.Descendants(S + "t").Select(e => e.Value));
+          else if (type == "inlineStr") value = string.Concat(cell.Descendants(S + "t").Where(e => e.Parent.Name != S + "rPh").Select(e => e.Value));
           else if (type == "b") value = value == "1" ? (ru ? "ИСТИНА" : "TRUE") : (ru ? "ЛОЖЬ" : "FALSE");
           else {
             int xf = (int?)cell.Attribute("s") ?? 0, styleId = xf < builtIn.Length ? builtIn[xf] : 0;

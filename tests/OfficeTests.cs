@@ -27,7 +27,7 @@ public class OfficeTests {
     var path = TestFiles.Zip(Path.Combine(TestFiles.Folder(), "book.xlsx"),
       "xl/workbook.xml", "<workbook " + Sheet + "><sheets><sheet name='Shown' r:id='rId1'/><sheet name='Secret' state='hidden' r:id='rId2'/></sheets></workbook>",
       "xl/_rels/workbook.xml.rels", "<Relationships><Relationship Id='rId1' Target='worksheets/sheet1.xml'/><Relationship Id='rId2' Target='worksheets/sheet2.xml'/></Relationships>",
-      "xl/sharedStrings.xml", "<sst " + Sheet + "><si><t>Name</t></si></sst>",
+      "xl/sharedStrings.xml", "<sst " + Sheet + "><si><t>Name</t><rPh sb='0' eb='4'><t>ネーム</t></rPh></si></sst>",
       "xl/styles.xml", "<styleSheet " + Sheet + "><cellXfs><xf numFmtId='0'/><xf numFmtId='14'/></cellXfs></styleSheet>",
       "xl/worksheets/sheet1.xml", "<worksheet " + Sheet + "><sheetData><row r='1'><c r='A1' t='s'><v>0</v></c><c r='C1' s='1'><v>45000</v></c><c r='D1'><f>A1+1</f></c></row></sheetData></worksheet>",
       "xl/worksheets/sheet2.xml", "<worksheet " + Sheet + "><sheetData><row r='1'><c r='A1' t='inlineStr'><is><t>hidden text</t></is></c></row></sheetData></worksheet>");
