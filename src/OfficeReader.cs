@@ -153,14 +153,18 @@ public static class OfficeReader {
   /// Bijective base 26, the inverse of Column: 28 gives "AB", 26 gives "Z".
   /// </summary>
   static string ColumnName(int n) { string s = ""; for (; n > 0; n /= 26) { n--; s = (char)('A' + n % 26) + s; } return s; }
+  /// <summary>
+  /// A shared or inline string: rich-text strings join all their runs, leaving out phonetic
+  /// readings (rPh).
+  /// </summary>
+  static string CellText(XElement e) { return string.Concat(e.Descendants(S + "t").Where(t => t.Parent.Name != S + "rPh").Select(t => t.Value)); }
 
   static string Excel(ZipArchive zip, System.Threading.CancellationToken ct, bool ru) {
     var wb = Xml(zip, "xl/workbook.xml") ?? throw new InvalidDataException("Invalid XLSX workbook.");
     var rel = Relations(zip, "xl/_rels/workbook.xml.rels", "xl/workbook.xml");
     var shared = Xml(zip, "xl/sharedStrings.xml");
-    // Rich-text strings join all their runs, leaving out phonetic readings (rPh). Array order must
-    // match the indexes used by cells of type "s".
-    var strings = shared == null ? new string[0] : shared.Root.Elements(S + "si").Select(e => string.Concat(e.Descendants(S + "t").Where(t => t.Parent.Name != S + "rPh").Select(t => t.Value))).ToArray();
+    // Array order must match the indexes used by cells of type "s".
+    var strings = shared == null ? new string[0] : shared.Root.Elements(S + "si").Select(CellText).ToArray();
     var styles = Xml(zip, "xl/styles.xml");
     // Index is the cell's s attribute; value is its numFmtId, with 0 when absent.
     var builtIn = styles == null || styles.Root.Element(S + "cellXfs") == null ? new int[0] : styles.Root.Element(S + "cellXfs").Elements(S + "xf").Select(e => (int?)e.Attribute("numFmtId") ?? 0).ToArray();
@@ -192,7 +196,7 @@ public static class OfficeReader {
           for (; pos < col; pos++) tables.Append("<td></td>");
           var type = (string)cell.Attribute("t"); var value = (string)cell.Element(S + "v") ?? "";
           if (type == "s") value = int.TryParse(value, out var si) && si >= 0 && si < strings.Length ? strings[si] : "";
-          else if (type == "inlineStr") value = string.Concat(cell.Descendants(S + "t").Where(e => e.Parent.Name != S + "rPh").Select(e => e.Value));
+          else if (type == "inlineStr") value = CellText(cell);
           else if (type == "b") value = value == "1" ? (ru ? "ИСТИНА" : "TRUE") : (ru ? "ЛОЖЬ" : "FALSE");
           else {
             int xf = (int?)cell.Attribute("s") ?? 0, styleId = xf < builtIn.Length ? builtIn[xf] : 0;
