@@ -145,14 +145,14 @@ public static class EpubReader
                 string src = Attr(e, "src");
                 if (src == "") src = (string)e.Attribute(L + "href") ?? Attr(e, "href");
                 if (src == "") continue;
-                string file2 = FilePart(Resolve(file, src)), id = p.Image(file2);
+                string imageFile = FilePart(Resolve(file, src)), id = p.Image(imageFile);
                 if (id != null) yield return new XElement(F + "image", new XAttribute(L + "href", "#" + id));
                 else yield return new XText(Attr(e, "alt"));
                 continue;
             }
             // Unrecognised inline tags become span, so their text is kept.
-            string t2 = n == "b" || n == "strong" ? "strong" : n == "i" || n == "em" ? "emphasis" : n == "s" || n == "del" ? "strikethrough" : n == "a" ? "a" : n == "sup" || n == "sub" ? n : "span";
-            XElement output = new XElement(F + t2);
+            string tag = n == "b" || n == "strong" ? "strong" : n == "i" || n == "em" ? "emphasis" : n == "s" || n == "del" ? "strikethrough" : n == "a" ? "a" : n == "sup" || n == "sub" ? n : "span";
+            XElement output = new XElement(F + tag);
             Mark(p, e, output, file);
             if (n == "a" && Attr(e, "href") != "")
                 try { output.SetAttributeValue(L + "href", "#" + p.Id(Resolve(file, Attr(e, "href")))); } catch (InvalidDataException) { }
@@ -261,10 +261,10 @@ public static class EpubReader
             XElement spine = package.Descendants().FirstOrDefault(x => x.Name.LocalName == "spine");
             if (spine == null) throw new InvalidDataException("EPUB reading order is missing.");
             // ToDictionary throws ArgumentException if two manifest items share an id.
-            var mf = package.Descendants().Where(x => x.Name.LocalName == "item").ToDictionary(x => Attr(x, "id"));
+            var manifest = package.Descendants().Where(x => x.Name.LocalName == "item").ToDictionary(x => Attr(x, "id"));
             // Chapter labels are gathered from both nav documents and NCX files. Keys keep their
             // fragment, and a later label for the same key overwrites an earlier one.
-            foreach (XElement n in mf.Values.Where(x => Attr(x, "properties").Split(' ').Contains("nav") || Attr(x, "media-type") == "application/x-dtbncx+xml"))
+            foreach (XElement n in manifest.Values.Where(x => Attr(x, "properties").Split(' ').Contains("nav") || Attr(x, "media-type") == "application/x-dtbncx+xml"))
             {
                 string file = FilePart(Resolve(opf, Attr(n, "href")));
                 XDocument doc = p.Xml(file);
@@ -282,7 +282,7 @@ public static class EpubReader
             foreach (XElement itemref in spine.Elements().Where(x => x.Name.LocalName == "itemref"))
             {
                 XElement item;
-                if (!mf.TryGetValue(Attr(itemref, "idref"), out item)) throw new InvalidDataException("EPUB has a broken reading order.");
+                if (!manifest.TryGetValue(Attr(itemref, "idref"), out item)) throw new InvalidDataException("EPUB has a broken reading order.");
                 string file = FilePart(Resolve(opf, Attr(item, "href")));
                 XDocument doc = p.Xml(file);
                 XElement orig = doc.Descendants().FirstOrDefault(x => x.Name.LocalName == "body");

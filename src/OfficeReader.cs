@@ -167,7 +167,7 @@ public static class OfficeReader {
     var strings = shared == null ? new string[0] : shared.Root.Elements(S + "si").Select(CellText).ToArray();
     var styles = Xml(zip, "xl/styles.xml");
     // Index is the cell's s attribute; value is its numFmtId, with 0 when absent.
-    var builtIn = styles == null || styles.Root.Element(S + "cellXfs") == null ? new int[0] : styles.Root.Element(S + "cellXfs").Elements(S + "xf").Select(e => (int?)e.Attribute("numFmtId") ?? 0).ToArray();
+    var numberFormats = styles == null || styles.Root.Element(S + "cellXfs") == null ? new int[0] : styles.Root.Element(S + "cellXfs").Elements(S + "xf").Select(e => (int?)e.Attribute("numFmtId") ?? 0).ToArray();
     bool epoch1904 = (string)Attr(wb.Root.Element(S + "workbookPr"), "date1904") == "1";
     var tabs = new StringBuilder("<nav id='sheets' role='tablist'>"); var tables = new StringBuilder();
     int index = 0, cells = 0;
@@ -199,13 +199,13 @@ public static class OfficeReader {
           else if (type == "inlineStr") value = CellText(cell);
           else if (type == "b") value = value == "1" ? (ru ? "ИСТИНА" : "TRUE") : (ru ? "ЛОЖЬ" : "FALSE");
           else {
-            int xf = (int?)cell.Attribute("s") ?? 0, styleId = xf < builtIn.Length ? builtIn[xf] : 0;
+            int xf = (int?)cell.Attribute("s") ?? 0, format = xf < numberFormats.Length ? numberFormats[xf] : 0;
             if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var n)) {
               // Built-in formats 14–22 are dates and times, and 18–21 are time only. 1462 shifts
               // the 1904 system, so serial 0 gives 1904-01-01. Out-of-range serials throw and keep
               // the raw number.
-              if (styleId >= 14 && styleId <= 22) { try { var d = DateTime.FromOADate(n + (epoch1904 ? 1462 : 0)); value = d.ToString(styleId >= 18 && styleId <= 21 ? "HH:mm:ss" : "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture); } catch { } }
-              else if (styleId == 9 || styleId == 10) value = (n * 100).ToString(styleId == 9 ? "0" : "0.00", CultureInfo.InvariantCulture) + "%";
+              if (format >= 14 && format <= 22) { try { var d = DateTime.FromOADate(n + (epoch1904 ? 1462 : 0)); value = d.ToString(format >= 18 && format <= 21 ? "HH:mm:ss" : "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture); } catch { } }
+              else if (format == 9 || format == 10) value = (n * 100).ToString(format == 9 ? "0" : "0.00", CultureInfo.InvariantCulture) + "%";
             }
           }
           // A formula with no cached v shows a placeholder, since formulas are never evaluated.
