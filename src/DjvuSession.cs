@@ -103,7 +103,7 @@ public sealed class DjvuSession : IDisposable
 
       frame.Freeze();
 
-      return (BitmapSource)frame;
+      return frame;
      }
     }, operationToken);
 

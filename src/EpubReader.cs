@@ -177,7 +177,7 @@ public static class EpubReader
             {
                 // The wrapper lets a single node go through Inline, which walks a container's
                 // children. The element is copied so the source tree is not reparented.
-                XElement wrapper = new XElement("span", node is XElement ? new XElement((XElement)node) : (node is XText ? new XText(((XText)node).Value) : null));
+                XElement wrapper = new XElement("span", e != null ? new XElement(e) : (node is XText text ? new XText(text.Value) : null));
                 current.Add(Inline(p, wrapper, file, depth + 1));
                 continue;
             }
